@@ -167,38 +167,6 @@ namespace TDBLoader
         public StringClass StringValue;
     }
 
-    public enum TDB_SYSTEM_FALG
-    {
-        TDB_OK,
-        CANNOT_FIND_TDB_TYPE,
-        TDB_FILE_NAME_NULL,
-        CANNOT_FIND_TDB_FILE_NAME_BY_TYPE,
-        TDBMANAGER_NULL,
-        TDB_TABLE_NULL,
-        CANNOT_FIND_TDB_TABLE_INDEX,
-        DUPLICATION_UNIQUE,
-        RECORD_INDEX_OVER,
-        CANNOT_FIND_RECORD_UID,
-        TDB_DATA_TYPE_ERROR,
-        FIELD_INDEX_OVER,
-        DATA_INDEX_OVER,
-        FILE_LOAD_FAIL,
-        FILE_SAVE_FAIL,
-        FILE_SAVE_FAIL_RECORD_ZERO,
-    }
-
-    public enum TDB_TYPE
-    {
-        TDB_NAME,
-        TDB_DATATYPE,
-        TDB_TEXT_SHORT,
-        TDB_TEXT_MEDIUM,
-        TDB_TEXT_LARGE,
-        TDB_NUMBER,
-        TDB_FLOAT,
-        TDB_UNKNOWN
-    }
-
     public struct TdbFileTypeInfo
     {
         public string strFileName;	// 파일이름
