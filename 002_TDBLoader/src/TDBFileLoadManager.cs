@@ -5,8 +5,7 @@ using System.IO;
 namespace TDBLoader
 {
 	/// <summary>
-	/// These public counters are not written by the loaders, which read into locals of the same
-	/// names.
+	/// The public counters hold the header of the file read last.
 	/// </summary>
 	public class TDBFileLoadManager
 	{
@@ -34,12 +33,6 @@ namespace TDBLoader
 			// 스트림을 읽기 위한 BinaryReader 객체 생성( UTF8Encoding객체 생성해서 사용하면 한글 설정가능)
 			BinaryReader br = new BinaryReader(fs, System.Text.Encoding.Unicode);
 
-			UInt32 dwColumCount = 0;
-
-			UInt32 dwRecordCount = 0;
-			
-			UInt32 dwRecordSize = 0;
-
 			dwColumCount = br.ReadUInt32();
 
 			dwRecordCount = br.ReadUInt32();
@@ -57,12 +50,6 @@ namespace TDBLoader
 		{
 			BinaryReader br = new BinaryReader(inputStream, System.Text.Encoding.Unicode);
 
-			UInt32 dwColumCount = 0;
-
-			UInt32 dwRecordCount = 0;
-
-			UInt32 dwRecordSize = 0;
-			
 			dwColumCount = br.ReadUInt32();
 
 			dwRecordCount = br.ReadUInt32();
@@ -88,8 +75,8 @@ namespace TDBLoader
 			{
 				char [] temp = new char[32]; // 32 문자 읽어온다 
 				temp= br.ReadChars(32);
-				// The column name is read only to advance the stream; it is not stored.
 				string str = new string(temp);
+				pkTdbTable.SetColumNameByIndex(i, str.Split('\0')[0]);
 				TDB_TYPE data = (TDB_TYPE)br.ReadUInt32();
 
 				listDataType.Add(data);

@@ -84,6 +84,24 @@ namespace TDBLoader {
 		}
 
 		/// <summary>
+		/// Appends a column's name; a column that already has one, from an earlier file of the
+		/// same table, keeps it.
+		/// </summary>
+		public void SetColumNameByIndex(UInt32 dwColumnIndex, string strColumName)
+		{
+			if (dwColumnIndex < m_listColumName.Count)
+			{
+				return;
+			}
+
+			StringClass kColumName = new StringClass();
+
+			kColumName.m_string = strColumName;
+
+			m_listColumName.Add(kColumName);
+		}
+
+		/// <summary>
 		/// Rejects a repeated ID with DUPLICATION_UNIQUE and keeps the record stored first.
 		/// </summary>
 		public byte SetRecordData(TDBRecordData pkRecordData , UInt32 dwUnique)
