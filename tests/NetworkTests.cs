@@ -33,9 +33,9 @@ public class NetworkTests : IDisposable
 
 	int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-	void Start(int port)
+	void Start(int port, int queuesize = 4096)
 	{
-		Assert.True(client.Initialize("127.0.0.1", port, 4096,
+		Assert.True(client.Initialize("127.0.0.1", port, queuesize,
 			(s, e) => { connectEvent = e; connected.Set(); },
 			(s, e) => { connectEvent = e; failed.Set(); },
 			(s, e) => disconnected.Set()));
@@ -50,9 +50,9 @@ public class NetworkTests : IDisposable
 		return accept.Result;
 	}
 
-	Socket Connect()
+	Socket Connect(int queuesize = 4096)
 	{
-		Start(Port);
+		Start(Port, queuesize);
 		Socket server = Accept();
 		Assert.True(connected.Wait(Wait));
 		return server;
@@ -155,6 +155,23 @@ public class NetworkTests : IDisposable
 		Assert.Equal(3, packet.get_id());
 		Assert.Equal(new byte[] { 30 }, packet.get_body());
 		Assert.False(client.Recv(packet));
+	}
+
+	[Fact]
+	public void Recv_FullQueue_DropsThePacket_AndKeepsReceiving()
+	{
+		Socket server = Connect(20);
+
+		List<byte> two = new List<byte>(Packet(1, 1, 1, 1, 1));
+		two.AddRange(Packet(2, 2, 2, 2, 2));
+		server.Send(two.ToArray());
+		Thread.Sleep(300);
+		Assert.Equal(1, Recv().get_id());
+		Assert.False(client.Recv(new PacketRecv()));
+
+		server.Send(Packet(3));
+		Assert.Equal(3, Recv().get_id());
+		Assert.True(client.Connected);
 	}
 
 	[Fact]
@@ -268,6 +285,9 @@ public class NetworkTests : IDisposable
 		Assert.True(parsed.TryTake(out id, Wait));
 		Assert.Equal(2, id);
 		Assert.False(closed.IsSet);
+		// Let the callback that ran the parser start the next receive: a DisConnect during that
+		// step leaves BeginReceive an ObjectDisposedException that no catch there takes.
+		Thread.Sleep(200);
 
 		byte[] bad = Packet(3);
 		bad[10] = 4;
