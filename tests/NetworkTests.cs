@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Network;
 using Xunit;
 
@@ -203,6 +204,18 @@ public class NetworkTests : IDisposable
 	}
 
 	[Fact]
+	public void Disconnect_NoDisconnectHandler_ServerClose_LeavesDisconnectUsable()
+	{
+		Assert.True(client.Initialize("127.0.0.1", Port, 4096, (s, e) => connected.Set(), null, null));
+		client.Connect();
+		Accept().Close();
+
+		Assert.True(connected.Wait(Wait));
+		Assert.True(SpinWait.SpinUntil(() => !client.Connected, Wait));
+		Assert.True(Task.Run(() => client.Disconnect(true)).Wait(Wait));
+	}
+
+	[Fact]
 	public void Settings_RefusedWhileConnected()
 	{
 		Assert.True(client.replace_descrypt(new CNotuse_Descrypt()));
@@ -258,6 +271,7 @@ public class NetworkTests : IDisposable
 
 	[Theory]
 	[InlineData("parser refuses")]
+	[InlineData("parser throws")]
 	[InlineData("size under twelve")]
 	[InlineData("server closes")]
 	[InlineData("session disconnects")]
@@ -267,7 +281,13 @@ public class NetworkTests : IDisposable
 		ManualResetEventSlim closed = new ManualResetEventSlim();
 		AsyncNet net = new AsyncNet();
 		net.Init(2);
-		net.SetSessionInfo(1, 4096, (packet, session) => { parsed.Add(packet.get_id()); return packet.get_id() != 9; }, session => closed.Set());
+		net.SetSessionInfo(1, 4096, (packet, session) =>
+		{
+			parsed.Add(packet.get_id());
+			if (packet.get_id() == 8)
+				throw new InvalidOperationException();
+			return packet.get_id() != 9;
+		}, session => closed.Set());
 		AsyncSession session = net.GetSession(1);
 
 		session.Connect("127.0.0.1", Port);
@@ -285,15 +305,13 @@ public class NetworkTests : IDisposable
 		Assert.True(parsed.TryTake(out id, Wait));
 		Assert.Equal(2, id);
 		Assert.False(closed.IsSet);
-		// Let the callback that ran the parser start the next receive: a DisConnect during that
-		// step leaves BeginReceive an ObjectDisposedException that no catch there takes.
-		Thread.Sleep(200);
 
 		byte[] bad = Packet(3);
 		bad[10] = 4;
 		switch (cause)
 		{
 			case "parser refuses": server.Send(Packet(9)); break;
+			case "parser throws": server.Send(Packet(8)); break;
 			case "size under twelve": server.Send(bad); break;
 			case "server closes": server.Close(); break;
 			case "session disconnects": session.DisConnect(); break;
@@ -303,5 +321,46 @@ public class NetworkTests : IDisposable
 		Assert.False(session.IsConnected());
 		Assert.Equal(1, session.GetSessionIndex());
 		Assert.Equal(2, net.GetSessionCount());
+	}
+
+	[Fact]
+	public void AsyncSession_ConnectRefused_CallsClosedSession()
+	{
+		ManualResetEventSlim closed = new ManualResetEventSlim();
+		AsyncNet net = new AsyncNet();
+		net.Init(1);
+		net.SetSessionInfo(0, 4096, (packet, session) => true, session => closed.Set());
+		int port = Port;
+		listener.Stop();
+
+		net.GetSession(0).Connect("127.0.0.1", port);
+
+		Assert.True(closed.Wait(Wait));
+		Assert.False(net.GetSession(0).IsConnected());
+	}
+
+	[Fact]
+	public void AsyncSession_ReconnectAfterAPartialPacket_StartsWithAnEmptyBuffer()
+	{
+		BlockingCollection<ushort> parsed = new BlockingCollection<ushort>();
+		ManualResetEventSlim closed = new ManualResetEventSlim();
+		PacketParser parser = (packet, session) => { parsed.Add(packet.get_id()); return true; };
+		AsyncNet net = new AsyncNet();
+		net.Init(1);
+		AsyncSession session = net.GetSession(0);
+
+		net.SetSessionInfo(0, 4096, parser, s => closed.Set());
+		session.Connect("127.0.0.1", Port);
+		Socket server = Accept();
+		server.Send(Packet(1, 1)[..5]);
+		server.Close();
+		Assert.True(closed.Wait(Wait));
+
+		net.SetSessionInfo(0, 4096, parser, s => closed.Set());
+		session.Connect("127.0.0.1", Port);
+		Accept().Send(Packet(2, 2));
+
+		Assert.True(parsed.TryTake(out ushort id, Wait));
+		Assert.Equal(2, id);
 	}
 }

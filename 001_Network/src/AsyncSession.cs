@@ -57,11 +57,11 @@ namespace Network
         {
             m_Sock = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
             m_Sock.NoDelay = true;
+            m_kBuffer = new CBuffer(65535);
 
             if(m_kDescrypt == null)
             {
                 m_kDescrypt = new CNotuse_Descrypt();
-                m_kBuffer = new CBuffer(65535);
                 m_kQueue = new Queue();
                 m_kSendQueue = new SendQueue();
 
@@ -106,18 +106,17 @@ namespace Network
             try
             {
                 m_Sock.Shutdown(SocketShutdown.Both);
-                m_Sock.Close();
-
-                m_kQueue.Clear();
-                m_kSendQueue.Clear();
-
-                if(m_kClosedSessionFuncPtr != null)
-                    m_kClosedSessionFuncPtr(this);
-
             }
             catch (SocketException)
             {
             }
+            m_Sock.Close();
+
+            m_kQueue.Clear();
+            m_kSendQueue.Clear();
+
+            if(m_kClosedSessionFuncPtr != null)
+                m_kClosedSessionFuncPtr(this);
         }
 
         void ConnectCallBack(IAsyncResult result)
@@ -141,6 +140,8 @@ namespace Network
             {
                 if (e.SocketErrorCode == SocketError.NotConnected)
                     Connect();
+                else if (m_kClosedSessionFuncPtr != null)
+                    m_kClosedSessionFuncPtr(this);
             }
         }
 
@@ -155,6 +156,7 @@ namespace Network
             }
             catch (SocketException)
             {
+                DisConnect();
             }
         }
 
@@ -231,7 +233,7 @@ namespace Network
                 }
 
             }
-            catch (SocketException)
+            catch (Exception)
             {
                  if(!IsConnected())
                     return;

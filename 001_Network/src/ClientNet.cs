@@ -256,7 +256,7 @@ namespace Network
 
 			//자기 스스로 disconnect 한경우는 event 처리 하지 않는다.
 			
-			if(bConnect && ! bSelf)
+			if(bConnect && ! bSelf && onDisconnected != null)
 				onDisconnected(clientSocket.Handle, new NetWorkEvent());
 
 			bConnect = false;
@@ -337,6 +337,7 @@ namespace Network
 			}
 			catch(System.Exception ex)
 			{
+				clientSocket.Close();
 				onError(ex.Message);
 				NetWorkEvent nw = new NetWorkEvent();
 				nw.Result		= false;
@@ -380,9 +381,9 @@ namespace Network
 						int buffer_pos = 0;
 						int buffer_size = 0;
 						
+						_send_event.Reset();
 						if(false == _send_queue.FrontData(ref buffer, out buffer_pos, out buffer_size))
 						{
-							_send_event.Reset();
 							continue;
 						}
 
