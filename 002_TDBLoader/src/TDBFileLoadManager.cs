@@ -23,12 +23,12 @@ namespace TDBLoader
 		}
 
 		/// <summary>
-		/// The file stream and reader are left open after loading; a header shorter than 12 bytes
+		/// The file is closed when loading ends, even when it throws; a header shorter than 12 bytes
 		/// makes ReadUInt32 throw EndOfStreamException.
 		/// </summary>
 		public byte LoadTdbFile(TdbTable pkTDBTable, ref string acFileName, UInt32 dwTDBType, UInt32 dwFileIndex)
 		{
-			FileStream fs = new FileStream(acFileName, FileMode.Open, FileAccess.Read);
+			using FileStream fs = new FileStream(acFileName, FileMode.Open, FileAccess.Read);
 
 			// 스트림을 읽기 위한 BinaryReader 객체 생성( UTF8Encoding객체 생성해서 사용하면 한글 설정가능)
 			BinaryReader br = new BinaryReader(fs, System.Text.Encoding.Unicode);
