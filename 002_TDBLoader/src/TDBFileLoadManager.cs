@@ -73,8 +73,7 @@ namespace TDBLoader
 
 			for(UInt32 i = 0; i < dwColumCount; ++i)
 			{
-				char [] temp = new char[32]; // 32 문자 읽어온다 
-				temp= br.ReadChars(32);
+				char [] temp = br.ReadChars(TDBDefine.cnCulumnNameTextCount); // 32 문자 읽어온다 
 				string str = new string(temp);
 				pkTdbTable.SetColumNameByIndex(i, str.Split('\0')[0]);
 				TDB_TYPE data = (TDB_TYPE)br.ReadUInt32();
@@ -136,10 +135,9 @@ namespace TDBLoader
 					{
 						// Fixed 32-character field cut at the first NUL; with no NUL all 32
 						// characters are kept. Medium (64) and large (256) work the same way.
-						char[] temp = new char[32]; // 32 문자 읽어온다 
-						temp = br.ReadChars(32);
-						UInt32 NullIndex = (UInt32)32;
-						for (UInt32 i = 0; i < 32; ++i)
+						char[] temp = br.ReadChars(TDBDefine.cnShortTextCount); // 32 문자 읽어온다 
+						UInt32 NullIndex = TDBDefine.cnShortTextCount;
+						for (UInt32 i = 0; i < TDBDefine.cnShortTextCount; ++i)
 						{
 							if (temp[i] == '\0')
 							{
@@ -155,11 +153,10 @@ namespace TDBLoader
 				break;
 				case TDB_TYPE.TDB_TEXT_MEDIUM:
 					{
-						char[] temp = new char[64]; // 64 문자 읽어온다 
-						temp = br.ReadChars(64);
+						char[] temp = br.ReadChars(TDBDefine.cnMediumTextCount); // 64 문자 읽어온다 
 
-						UInt32 NullIndex = (UInt32)64;
-						for (UInt32 i = 0; i < 64; ++i)
+						UInt32 NullIndex = TDBDefine.cnMediumTextCount;
+						for (UInt32 i = 0; i < TDBDefine.cnMediumTextCount; ++i)
 						{
 							if (temp[i] == '\0')
 							{
@@ -169,18 +166,17 @@ namespace TDBLoader
 						}
 
 						StringClass data = new StringClass();
-						data.m_string = new string(temp, 0, (Int32)NullIndex); ;
+						data.m_string = new string(temp, 0, (Int32)NullIndex);
 
 						pkRecordData.Add(data, eType);
 					}
 				break;
 				case TDB_TYPE.TDB_TEXT_LARGE:
 					{
-						char[] temp = new char[256]; // 256 문자 읽어온다 
-						temp = br.ReadChars(256);
+						char[] temp = br.ReadChars(TDBDefine.cnLargeTextCount); // 256 문자 읽어온다 
 
-						UInt32 NullIndex = (UInt32)256;
-						for (UInt32 i = 0; i < 256; ++i)
+						UInt32 NullIndex = TDBDefine.cnLargeTextCount;
+						for (UInt32 i = 0; i < TDBDefine.cnLargeTextCount; ++i)
 						{
 							if (temp[i] == '\0')
 							{
@@ -197,16 +193,14 @@ namespace TDBLoader
 				// Numbers and floats are 4 bytes each, read little-endian.
 				case TDB_TYPE.TDB_NUMBER:
 					{
-						UInt32 dwTemp = 0;
-						dwTemp = br.ReadUInt32();
+						UInt32 dwTemp = br.ReadUInt32();
 
 						pkRecordData.Add(dwTemp, eType);
 					}
 				break;
 				case TDB_TYPE.TDB_FLOAT:
 					{
-						float fTemp = 0.0f;
-						fTemp = br.ReadSingle();
+						float fTemp = br.ReadSingle();
 
 						pkRecordData.Add(fTemp, eType);
 					}
