@@ -46,14 +46,14 @@ namespace TDBLoader
         // push back 으로 인덱스를 지정하지 않고 넣을수 있도록 만듬
         //============================================================================================	
         // 설정된 Bound 가 꽉(Full) 차면 false 를 반환
-        public bool pushback(T memeber)
+        public bool pushback(T member)
         {
             // Full once m_iPos reaches m_iCapacity; with capacity 0 (default constructor or after
             // Clear) every push is refused, so m_Member is never touched while null.
             if (m_iCapacity <= m_iPos)
                 return false;
 
-            m_Member[m_iPos] = memeber;
+            m_Member[m_iPos] = member;
             m_iPos++;
             return true;
         }

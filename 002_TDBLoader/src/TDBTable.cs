@@ -337,16 +337,16 @@ namespace TDBLoader {
 		/// <summary>
 		/// Returns null with the code in byResult when the position or ID is not found.
 		/// </summary>
-		public TDBRecordData GetRecordDataByIndex(ref byte byResult, UInt32 dwRecordIdnex)
+		public TDBRecordData GetRecordDataByIndex(ref byte byResult, UInt32 dwRecordIndex)
 		{
-			byResult = CheckSizeOverRecordUnique(dwRecordIdnex);
+			byResult = CheckSizeOverRecordUnique(dwRecordIndex);
 
 			if(byResult != (byte)TDB_SYSTEM_FALG.NO_PROBLEM)
 			{
 				return null;
 			}
 
-			UInt32 dwRecordUnique = m_listRecordUnique[(Int32)dwRecordIdnex];
+			UInt32 dwRecordUnique = m_listRecordUnique[(Int32)dwRecordIndex];
 
 			return GetRecordDataByUID(ref byResult, dwRecordUnique);
 		}

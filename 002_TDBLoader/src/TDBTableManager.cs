@@ -123,10 +123,7 @@ namespace TDBLoader {
 			return pkTdbTable.GetColumnValueByIndex(ref outValue, dwRecordIndex, dwColumnIndex);
 		}
 
-		/// <summary>
-		/// Although the parameter is named dwRecordIndex, it is passed on and used as a record ID.
-		/// </summary>
-		public byte GetColumnValueByUnique(ref RECORD_DATA outRecordData, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordIndex, UInt32 dwColumnIndex)
+		public byte GetColumnValueByUnique(ref RECORD_DATA outRecordData, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordUnique, UInt32 dwColumnIndex)
 		{
 			byte byResult = (byte)TDB_SYSTEM_FALG.NO_PROBLEM;
 
@@ -137,10 +134,10 @@ namespace TDBLoader {
 				return byResult;
 			}
 
-			return pkTdbTable.GetColumnValueByUnique(ref outRecordData, dwRecordIndex, dwColumnIndex);
+			return pkTdbTable.GetColumnValueByUnique(ref outRecordData, dwRecordUnique, dwColumnIndex);
 		}
 
-		public byte GetColumnValueByUnique(ref UInt32 outValue, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordIndex, UInt32 dwColumnIndex)
+		public byte GetColumnValueByUnique(ref UInt32 outValue, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordUnique, UInt32 dwColumnIndex)
 		{
 			byte byResult = (byte)TDB_SYSTEM_FALG.NO_PROBLEM;
 
@@ -151,10 +148,10 @@ namespace TDBLoader {
 				return byResult;
 			}
 
-			return pkTdbTable.GetColumnValueByUnique(ref outValue, dwRecordIndex, dwColumnIndex);
+			return pkTdbTable.GetColumnValueByUnique(ref outValue, dwRecordUnique, dwColumnIndex);
 		}
 
-		public byte GetColumnValueByUnique(ref float outValue, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordIndex, UInt32 dwColumnIndex)
+		public byte GetColumnValueByUnique(ref float outValue, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordUnique, UInt32 dwColumnIndex)
 		{
 			byte byResult = (byte)TDB_SYSTEM_FALG.NO_PROBLEM;
 
@@ -165,10 +162,10 @@ namespace TDBLoader {
 				return byResult;
 			}
 
-			return pkTdbTable.GetColumnValueByUnique(ref outValue, dwRecordIndex, dwColumnIndex);
+			return pkTdbTable.GetColumnValueByUnique(ref outValue, dwRecordUnique, dwColumnIndex);
 		}
 
-		public byte GetColumnValueByUnique(ref StringClass outValue, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordIndex, UInt32 dwColumnIndex)
+		public byte GetColumnValueByUnique(ref StringClass outValue, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordUnique, UInt32 dwColumnIndex)
 		{
 			byte byResult = (byte)TDB_SYSTEM_FALG.NO_PROBLEM;
 
@@ -179,7 +176,7 @@ namespace TDBLoader {
 				return byResult;
 			}
 
-			return pkTdbTable.GetColumnValueByUnique(ref outValue, dwRecordIndex, dwColumnIndex);
+			return pkTdbTable.GetColumnValueByUnique(ref outValue, dwRecordUnique, dwColumnIndex);
 		}
 
 		public byte GetRecordUniqueByIndex(ref UInt32 dwUnique, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordIndex)
@@ -240,10 +237,7 @@ namespace TDBLoader {
 			return pkTable.GetColumnCountByIndex(ref dwCount, dwRecordIndex);
 		}
 
-		/// <summary>
-		/// dwRecordIndex is used as a record ID here, as in the by-ID value getters.
-		/// </summary>
-		public byte GetColumnCountByUnique(ref UInt32 dwCount, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordIndex)
+		public byte GetColumnCountByUnique(ref UInt32 dwCount, UInt32 dwType, UInt32 dwTableIndex, UInt32 dwRecordUnique)
 		{
 			byte byResult = 0;
 
@@ -254,7 +248,7 @@ namespace TDBLoader {
 				return byResult;
 			}
 
-			return pkTable.GetColumnCountByUnique(ref dwCount, dwRecordIndex);
+			return pkTable.GetColumnCountByUnique(ref dwCount, dwRecordUnique);
 		}
 
 		/// <summary>
