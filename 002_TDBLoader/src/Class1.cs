@@ -1,8 +1,5 @@
 namespace TDBLoader
 {
-    /// <summary>
-    /// Has no members, and nothing in the shown files refers to it.
-    /// </summary>
     public class Class1
     {
     }

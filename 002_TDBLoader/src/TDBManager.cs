@@ -141,9 +141,7 @@ namespace TDBLoader {
 		{
 			TdbTable pkTdbTable = new TdbTable();
 
-			byte byResult = (byte)TDB_SYSTEM_FALG.NO_PROBLEM;
-
-			byResult = m_pkTdbFileLoadMgr.LoadTdbFile(pkTdbTable, ref LoadFileName, dwType, dwTableIndex);
+			byte byResult = m_pkTdbFileLoadMgr.LoadTdbFile(pkTdbTable, ref LoadFileName, dwType, dwTableIndex);
 
 			if (byResult != (byte)TDB_SYSTEM_FALG.NO_PROBLEM)
 			{
@@ -160,9 +158,7 @@ namespace TDBLoader {
 		{
 			TdbTable pkTdbTable = new TdbTable();
 
-			byte byResult = (byte)TDB_SYSTEM_FALG.NO_PROBLEM;
-
-			byResult = m_pkTdbFileLoadMgr.LoadTdbFile(pkTdbTable, inputStream, dwType, dwTableIndex);
+			byte byResult = m_pkTdbFileLoadMgr.LoadTdbFile(pkTdbTable, inputStream, dwType, dwTableIndex);
 
 			if (byResult != (byte)TDB_SYSTEM_FALG.NO_PROBLEM)
 			{

@@ -11,7 +11,7 @@ public enum TDB_SYSTEM_FALG
 	TDB_FILE_NAME_NULL,							//  3. TDB 파일 이름이 NULL 임
 	CANNOT_FIND_TDB_FILE_NAME_BY_TYPE,			//  4. TDB 타입에 맞는 파일 이름을 찾을수 없음
 	/// <summary>
-	/// The explicit 5 leaves value 4 unassigned, so the members after this run from 6 to 16.
+	/// The explicit 5 leaves value 4 unassigned, so the members after this run from 6 to 17.
 	/// </summary>
 	TDB_TABLE_NULL = 5,							//  5. TDB TABLE 정보 설정을 할 수 없음 
 	CANNOT_FIND_TDB_TABLE_INDEX,				//  6. TDB 파일 인덱스를 찾을 수 없음 
@@ -69,9 +69,7 @@ namespace TDBLoader {
 		/// </summary>
 		public void SetRecordCount(UInt32 dwCount)
 		{
-			UInt32 count = (UInt32)m_listRecordUnique.Count + dwCount;
-
-			m_dwRecordCount = count;
+			m_dwRecordCount = (UInt32)m_listRecordUnique.Count + dwCount;
 		}
 
 		/// <summary>
