@@ -57,26 +57,26 @@ namespace Network
 		{
 			add
 			{
-				ConnectingSuccessedEventHandler tmp = this.onConnectingSuccessed;
-				ConnectingSuccessedEventHandler tmp2;
+				ConnectingSuccessedEventHandler current = this.onConnectingSuccessed;
+				ConnectingSuccessedEventHandler expected;
 
 				do
 				{
-					tmp2     = tmp;
-					ConnectingSuccessedEventHandler tmp3 = (ConnectingSuccessedEventHandler)Delegate.Combine(tmp2, value);
-					tmp      = System.Threading.Interlocked.CompareExchange( ref this.onConnectingSuccessed, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					ConnectingSuccessedEventHandler updated = (ConnectingSuccessedEventHandler)Delegate.Combine(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onConnectingSuccessed, updated, expected);
+				}while(current != expected);
 			}
 			remove
 			{
-				ConnectingSuccessedEventHandler tmp  = this.onConnectingSuccessed;
-				ConnectingSuccessedEventHandler tmp2;
+				ConnectingSuccessedEventHandler current = this.onConnectingSuccessed;
+				ConnectingSuccessedEventHandler expected;
 				do
 				{
-					tmp2 = tmp;
-					ConnectingSuccessedEventHandler tmp3 = (ConnectingSuccessedEventHandler)Delegate.Remove(tmp2, value);
-					tmp  = System.Threading.Interlocked.CompareExchange( ref this.onConnectingSuccessed, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					ConnectingSuccessedEventHandler updated = (ConnectingSuccessedEventHandler)Delegate.Remove(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onConnectingSuccessed, updated, expected);
+				}while(current != expected);
 			}
 		}
 
@@ -85,52 +85,52 @@ namespace Network
 
 			add
 			{
-				ConnectingFailedEventHandler tmp = this.onConnectingFailed;
-				ConnectingFailedEventHandler tmp2;
+				ConnectingFailedEventHandler current = this.onConnectingFailed;
+				ConnectingFailedEventHandler expected;
 
 				do
 				{
-					tmp2     = tmp;
-					ConnectingFailedEventHandler tmp3 = (ConnectingFailedEventHandler)Delegate.Combine(tmp2, value);
-					tmp      = System.Threading.Interlocked.CompareExchange( ref this.onConnectingFailed, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					ConnectingFailedEventHandler updated = (ConnectingFailedEventHandler)Delegate.Combine(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onConnectingFailed, updated, expected);
+				}while(current != expected);
 			}
 			remove
 			{
-				ConnectingFailedEventHandler tmp  = this.onConnectingFailed;
-				ConnectingFailedEventHandler tmp2;
+				ConnectingFailedEventHandler current = this.onConnectingFailed;
+				ConnectingFailedEventHandler expected;
 				do
 				{
-					tmp2 = tmp;
-					ConnectingFailedEventHandler tmp3 = (ConnectingFailedEventHandler)Delegate.Remove(tmp2, value);
-					tmp  = System.Threading.Interlocked.CompareExchange( ref this.onConnectingFailed, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					ConnectingFailedEventHandler updated = (ConnectingFailedEventHandler)Delegate.Remove(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onConnectingFailed, updated, expected);
+				}while(current != expected);
 			}
 		}
 		private event DisconnectedEventHandler eDisconnected
 		{
 			add
 			{
-				DisconnectedEventHandler tmp = this.onDisconnected;
-				DisconnectedEventHandler tmp2;
+				DisconnectedEventHandler current = this.onDisconnected;
+				DisconnectedEventHandler expected;
 
 				do
 				{
-					tmp2     = tmp;
-					DisconnectedEventHandler tmp3 = (DisconnectedEventHandler)Delegate.Combine(tmp2, value);
-					tmp      = System.Threading.Interlocked.CompareExchange( ref this.onDisconnected, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					DisconnectedEventHandler updated = (DisconnectedEventHandler)Delegate.Combine(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onDisconnected, updated, expected);
+				}while(current != expected);
 			}
 			remove
 			{
-				DisconnectedEventHandler tmp  = this.onDisconnected;
-				DisconnectedEventHandler tmp2;
+				DisconnectedEventHandler current = this.onDisconnected;
+				DisconnectedEventHandler expected;
 				do
 				{
-					tmp2 = tmp;
-					DisconnectedEventHandler tmp3 = (DisconnectedEventHandler)Delegate.Remove(tmp2, value);
-					tmp  = System.Threading.Interlocked.CompareExchange( ref this.onDisconnected, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					DisconnectedEventHandler updated = (DisconnectedEventHandler)Delegate.Remove(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onDisconnected, updated, expected);
+				}while(current != expected);
 			}
 		}
 
@@ -138,26 +138,26 @@ namespace Network
 		{
 			add
 			{
-				SystemErrorHandler tmp = this.onError;
-				SystemErrorHandler tmp2;
+				SystemErrorHandler current = this.onError;
+				SystemErrorHandler expected;
 
 				do
 				{
-					tmp2     = tmp;
-					SystemErrorHandler tmp3 = (SystemErrorHandler)Delegate.Combine(tmp2, value);
-					tmp      = System.Threading.Interlocked.CompareExchange( ref this.onError, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					SystemErrorHandler updated = (SystemErrorHandler)Delegate.Combine(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onError, updated, expected);
+				}while(current != expected);
 			}
 			remove
 			{
-				SystemErrorHandler tmp  = this.onError;
-				SystemErrorHandler tmp2;
+				SystemErrorHandler current = this.onError;
+				SystemErrorHandler expected;
 				do
 				{
-					tmp2 = tmp;
-					SystemErrorHandler tmp3 = (SystemErrorHandler)Delegate.Remove(tmp2, value);
-					tmp  = System.Threading.Interlocked.CompareExchange( ref this.onError, tmp3, tmp2);
-				}while(tmp != tmp2);
+					expected = current;
+					SystemErrorHandler updated = (SystemErrorHandler)Delegate.Remove(expected, value);
+					current = System.Threading.Interlocked.CompareExchange( ref this.onError, updated, expected);
+				}while(current != expected);
 			}
 		}
 
